@@ -99,9 +99,12 @@ namespace Tests
         }
 
         [Fact]
-        public void MissingFolder_PrintsWatcherErrorAndMainEndsAfterEnter()
+        public void MissingFolder_FailsWorkflowPrintsWatcherErrorAndMainEndsAfterEnter()
         {
             string error = Assert.Throws<ArgumentException>(() => new FileSystemWatcher("watch")).Message;
+            WorkflowInvoker invoker = new WorkflowInvoker(new Workflow1());
+            invoker.Extensions.Add(extension);
+            Assert.Equal(error, Assert.Throws<ArgumentException>(() => invoker.Invoke()).Message);
             StringReader enter = new StringReader(Environment.NewLine);
             Console.SetIn(enter);
             Thread main = new Thread(() => typeof(Workflow1).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] }));

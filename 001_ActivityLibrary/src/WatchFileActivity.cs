@@ -45,9 +45,9 @@ namespace ActivityLibrary
                 // can go idle while it waits.
                 extension.Start(fileSystemWatcher, bookmark);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                Console.WriteLine(e.Message);
+                throw;
             }
         }
 
