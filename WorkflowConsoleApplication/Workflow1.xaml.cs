@@ -60,7 +60,7 @@ namespace WorkflowConsoleApplication
             {
                 if (var_xr != null)
                 {
-                    ((System.IDisposable)(var_xr)).Dispose();
+                    var_xr.Dispose();
                 }
                 if (var_xamlReader != null)
                 {
