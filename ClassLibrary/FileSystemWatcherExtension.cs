@@ -68,7 +68,7 @@ namespace ClassLibrary
         /// </summary>
         private void CompleteResume(IAsyncResult ar)
         {
-            BookmarkResumptionResult isResumeSuccessful = instance.EndResumeBookmark(ar);
+            instance.EndResumeBookmark(ar);
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Activities;
 using System.Xml.Linq;
 using ClassLibrary;
@@ -18,7 +17,7 @@ namespace WorkflowConsoleApplication
                 // Extensions must be added before Invoke, since activities resolve them when the
                 // run starts.
                 invoker.Extensions.Add(new FileSystemWatcherExtension());
-                IDictionary<string, object> outputs = invoker.Invoke();
+                invoker.Invoke();
             }
             catch (Exception ex)
             {
