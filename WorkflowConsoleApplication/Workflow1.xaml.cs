@@ -36,39 +36,39 @@ namespace WorkflowConsoleApplication
                 return;
             }
             string resourceName = this.FindResource();
-            System.IO.Stream stream1 = typeof(Workflow1).Assembly.GetManifestResourceStream(resourceName);
-            System.Xml.XmlReader var_xr = null;
-            System.Xaml.XamlReader var_xamlReader = null;
-            System.Xaml.XamlObjectWriter var_xamlWriter = null;
+            System.IO.Stream stream = typeof(Workflow1).Assembly.GetManifestResourceStream(resourceName);
+            System.Xml.XmlReader xmlReader = null;
+            System.Xaml.XamlReader xamlReader = null;
+            System.Xaml.XamlObjectWriter xamlWriter = null;
             try
             {
                 
             System.Xaml.XamlSchemaContext schemaContext = global::XamlStaticHelperNamespace._XamlStaticHelper.SchemaContext;
             
-                var_xr = System.Xml.XmlReader.Create(stream1);
-                System.Xaml.XamlXmlReaderSettings settings1 = new System.Xaml.XamlXmlReaderSettings();
-                settings1.LocalAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-                settings1.AllowProtectedMembersOnRoot = true;
-                var_xamlReader = new System.Xaml.XamlXmlReader(var_xr, schemaContext, settings1);
-                System.Xaml.XamlObjectWriterSettings settings2 = new System.Xaml.XamlObjectWriterSettings();
-                settings2.RootObjectInstance = this;
-                settings2.AccessLevel = System.Xaml.Permissions.XamlAccessLevel.PrivateAccessTo(typeof(Workflow1));
-                var_xamlWriter = new System.Xaml.XamlObjectWriter(schemaContext, settings2);
-                System.Xaml.XamlServices.Transform(var_xamlReader, var_xamlWriter);
+                xmlReader = System.Xml.XmlReader.Create(stream);
+                System.Xaml.XamlXmlReaderSettings readerSettings = new System.Xaml.XamlXmlReaderSettings();
+                readerSettings.LocalAssembly = System.Reflection.Assembly.GetExecutingAssembly();
+                readerSettings.AllowProtectedMembersOnRoot = true;
+                xamlReader = new System.Xaml.XamlXmlReader(xmlReader, schemaContext, readerSettings);
+                System.Xaml.XamlObjectWriterSettings writerSettings = new System.Xaml.XamlObjectWriterSettings();
+                writerSettings.RootObjectInstance = this;
+                writerSettings.AccessLevel = System.Xaml.Permissions.XamlAccessLevel.PrivateAccessTo(typeof(Workflow1));
+                xamlWriter = new System.Xaml.XamlObjectWriter(schemaContext, writerSettings);
+                System.Xaml.XamlServices.Transform(xamlReader, xamlWriter);
             }
             finally
             {
-                if (var_xr != null)
+                if (xmlReader != null)
                 {
-                    var_xr.Dispose();
+                    xmlReader.Dispose();
                 }
-                if (var_xamlReader != null)
+                if (xamlReader != null)
                 {
-                    ((System.IDisposable)(var_xamlReader)).Dispose();
+                    ((System.IDisposable)(xamlReader)).Dispose();
                 }
-                if (var_xamlWriter != null)
+                if (xamlWriter != null)
                 {
-                    ((System.IDisposable)(var_xamlWriter)).Dispose();
+                    ((System.IDisposable)(xamlWriter)).Dispose();
                 }
             }
         }
